@@ -69,9 +69,10 @@ namespace DallaRo {
 			if(ruta.StartsWith(@"\\") || !Path.IsPathRooted(ruta)) return null;
 			string completa = Path.GetFullPath(ruta) + Path.DirectorySeparatorChar;
 			DriveInfo elegida = null;
+			int largo = 0;
 			foreach(DriveInfo d in DriveInfo.GetDrives()) {
 				string raiz = d.RootDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-				if(completa.StartsWith(raiz, StringComparison.OrdinalIgnoreCase) && (elegida == null || raiz.Length > elegida.RootDirectory.FullName.Length)) elegida = d;
+				if(raiz.Length > largo && completa.StartsWith(raiz, StringComparison.OrdinalIgnoreCase)) { elegida = d; largo = raiz.Length; }
 			}
 			return elegida;
 		}
