@@ -214,7 +214,7 @@ namespace DallaRo {
 			if(desinstalando)
 				texto = "Se quitará NorroRio de tu equipo.\n\n" + (destino.Length > 0 ? "Carpeta: " + destino : "No se encontró una instalación.");
 			else
-				texto = "El lanzador se instalará en:\n\n" + Inst.CarpetaDefecto() + "\n\nEl juego (4,3 GB) se descarga la primera vez que abras NorroRio.";
+				texto = "El lanzador se instalará en:\n\n" + destino + "\n\nEl juego (4,3 GB) se descarga la primera vez que abras NorroRio.";
 			Label l2 = Etiqueta(texto, 70, 200, 520, 110);
 			l2.TextAlign = ContentAlignment.MiddleCenter;
 			l2.ForeColor = Texto;
@@ -498,7 +498,7 @@ namespace DallaRo {
 			using(Pen pen = new Pen(Color.FromArgb(18, 30, 46)))
 				e.Graphics.DrawLine(pen, 0, 468, Width, 468);
 			using(Pen pen = new Pen(Color.FromArgb(20, 34, 52)))
-				e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
+				e.Graphics.DrawRectangle(pen, 0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
 		}
 
 		/// <summary>
@@ -779,6 +779,7 @@ namespace DallaRo {
 			// Inst.Desinstalar on a background thread that ends in Terminado or Falla, as the
 			// install does.
 			if(MessageBox.Show(this, "Se quitará NorroRio" + (chkDesJuego.Checked ? " y el juego (4,4 GB)" : "") + ".\n\n¿Continuar?", "NorroRio", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+			Ir(2);
 			trabajando = true;
 			btnAtras.Enabled = false; btnCancelar.Enabled = false; btnSiguiente.Enabled = false;
 			barra3.Valor = 0;

@@ -1,13 +1,46 @@
 /*
- * Tests of the uninstall: the installed Uninstall.exe run silently with and without /juego, the
- * error when nothing is installed, and the rule that removes the launcher's data only when asked.
+ * Tests of the uninstall: the wizard from its confirmation through the progress page to the
+ * finish page, the installed Uninstall.exe run silently with and without /juego, the error when
+ * nothing is installed, and the rule that removes the launcher's data only when asked.
  */
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace DallaRo {
 	public class PruebasDesinstalar {
+		[Fact]
+		public void ElAsistenteConfirmaMuestraElProgresoYLoQuitaTodo() {
+			string tmp = Ayuda.CarpetaTemporal();
+			string carpeta = Path.Combine(tmp, "NorroRio");
+			try {
+				Inst.Instalar(carpeta, carpeta, (p, t) => {}, false);
+				using(Ventana v = new Ventana(true, ""))
+				using(Timer confirmar = new Timer { Interval = 100 }) {
+					v.Show();
+					// Answers the confirmation, which Mono's message box asks with an English "Yes".
+					confirmar.Tick += delegate {
+						foreach(Form f in Application.OpenForms.Cast<Form>().Where(f => f != v).ToArray())
+							foreach(Button b in Ayuda.Controles(f).OfType<Button>().Where(b => b.Text == "Yes").ToArray()) b.PerformClick();
+					};
+					confirmar.Start();
+					Ayuda.Boton(v, "Desinstalar").PerformClick();
+					confirmar.Stop();
+					Assert.Contains(Ayuda.Controles(v).OfType<Label>(), l => l.Visible && l.Text == "Quitando NorroRio");
+
+					Ayuda.Esperar(() => Ayuda.Controles(v).OfType<Button>().Any(b => b.Visible && b.Text == "Cerrar"));
+					Assert.False(Directory.Exists(carpeta));
+					foreach(string acceso in Ayuda.Accesos) Assert.False(File.Exists(acceso));
+					Assert.Equal("", Inst.Instalada());
+				}
+			} finally {
+				Inst.Desinstalar(carpeta, true, false, (p, t) => {});
+				Directory.Delete(tmp, true);
+			}
+		}
+
 		[Fact]
 		public void ElDesinstaladorSilenciosoLoQuitaTodoYElJuegoSoloConJuego() {
 			string tmp = Ayuda.CarpetaTemporal();
