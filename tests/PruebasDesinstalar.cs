@@ -11,6 +11,12 @@ using Xunit;
 
 namespace DallaRo {
 	public class PruebasDesinstalar {
+		private static void ComprobarQuitado(string carpeta) {
+			Assert.False(Directory.Exists(carpeta));
+			foreach(string acceso in Ayuda.Accesos) Assert.False(File.Exists(acceso));
+			Assert.Equal("", Inst.Instalada());
+		}
+
 		[Fact]
 		public void ElAsistenteConfirmaMuestraElProgresoYLoQuitaTodo() {
 			string tmp = Ayuda.CarpetaTemporal();
@@ -31,9 +37,7 @@ namespace DallaRo {
 					Assert.Contains(Ayuda.Controles(v).OfType<Label>(), l => l.Visible && l.Text == "Quitando NorroRio");
 
 					Ayuda.Esperar(() => Ayuda.Controles(v).OfType<Button>().Any(b => b.Visible && b.Text == "Cerrar"));
-					Assert.False(Directory.Exists(carpeta));
-					foreach(string acceso in Ayuda.Accesos) Assert.False(File.Exists(acceso));
-					Assert.Equal("", Inst.Instalada());
+					ComprobarQuitado(carpeta);
 				}
 			} finally {
 				Inst.Desinstalar(carpeta, true, false, (p, t) => {});
@@ -50,9 +54,7 @@ namespace DallaRo {
 			try {
 				Assert.Equal(0, Ayuda.Ejecutar("mono", instalar));
 				Assert.Equal(0, Ayuda.Ejecutar("mono", desinstalar));
-				Assert.False(Directory.Exists(carpeta));
-				foreach(string acceso in Ayuda.Accesos) Assert.False(File.Exists(acceso));
-				Assert.Equal("", Inst.Instalada());
+				ComprobarQuitado(carpeta);
 				Assert.True(Directory.Exists(juego));
 
 				Assert.Equal(0, Ayuda.Ejecutar("mono", instalar));
