@@ -23,10 +23,10 @@ namespace DallaRo
             // ---- Parámetros ----
             bool silencioso = false;
             bool desinstalar = false;
-            bool crearAccesoJuego = false;
+            bool conJuego = false;
             bool forzar = false;
             string dirParam = "";
-            string exeJuego = "";
+            string dirJuego = "";
             foreach (string a in args)
             {
                 // Null arguments become empty strings that match no switch. Matching ignores case.
@@ -34,10 +34,10 @@ namespace DallaRo
                 string x = (a ?? "").Trim();
                 if (x.Equals("/S", StringComparison.OrdinalIgnoreCase) || x.Equals("/silent", StringComparison.OrdinalIgnoreCase) || x.Equals("/silencioso", StringComparison.OrdinalIgnoreCase)) silencioso = true;
                 else if (x.Equals("/uninstall", StringComparison.OrdinalIgnoreCase) || x.Equals("/desinstalar", StringComparison.OrdinalIgnoreCase)) desinstalar = true;
-                else if (x.Equals("/juego", StringComparison.OrdinalIgnoreCase)) crearAccesoJuego = true;
+                else if (x.Equals("/juego", StringComparison.OrdinalIgnoreCase)) conJuego = true;
                 else if (x.Equals("/forzar", StringComparison.OrdinalIgnoreCase)) forzar = true;
                 else if (x.StartsWith("/D=", StringComparison.OrdinalIgnoreCase)) dirParam = x.Substring(3).Trim(new char[] { '"', ' ' });
-                else if (x.StartsWith("/J=", StringComparison.OrdinalIgnoreCase)) exeJuego = x.Substring(3).Trim(new char[] { '"', ' ' });
+                else if (x.StartsWith("/J=", StringComparison.OrdinalIgnoreCase)) dirJuego = x.Substring(3).Trim(new char[] { '"', ' ' });
             }
             // An executable whose name starts with "uninstall" in any case, such as Uninstall.exe,
             // enters uninstall mode even without a switch.
@@ -65,8 +65,8 @@ namespace DallaRo
                 {
                     // Uninstall receives the /juego flag but not the /J= path. The /forzar and /D=
                     // values reach only the install call.
-                    if (desinstalar) Inst.Desinstalar(Inst.Instalada(), crearAccesoJuego, false, (p, t) => Inst.Anotar("  " + p + "% " + t));
-                    else Inst.Instalar(dirParam, exeJuego, (p, t) => Inst.Anotar("  " + p + "% " + t), forzar);
+                    if (desinstalar) Inst.Desinstalar(Inst.Instalada(), conJuego, false, (p, t) => Inst.Anotar("  " + p + "% " + t));
+                    else Inst.Instalar(dirParam, dirJuego, (p, t) => Inst.Anotar("  " + p + "% " + t), forzar);
                     Inst.Anotar("silencioso: terminado");
                 }
                 catch (Exception ex) { Inst.Anotar("silencioso: error " + ex.Message); Environment.ExitCode = 1; }
