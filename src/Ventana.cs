@@ -49,7 +49,7 @@ namespace DallaRo {
 		private bool trabajando;
 		private string destino = "";         // donde va el lanzador
 		private string juego = "";           // donde va el juego
-		private Panel p1, p2, p2des, p3, p4;
+		private Panel paginaInicio, paginaDestino, paginaDesinstalar, paginaProgreso, paginaFin;
 		private TextBox txtRuta, txtJuego;
 		/// <summary>
 		/// Set once the user edits or browses the game folder; from then on, changes to the
@@ -68,7 +68,7 @@ namespace DallaRo {
 		private Panel panelAviso, panelInfo;
 		private FlowLayoutPanel flujo;
 		private Casilla chkForzar, chkAbrir, chkDesJuego, chkDesDatos;
-		private Barra barra2, barra3;
+		private Barra barraEspacio, barraProgreso;
 		private Label lblPaso, lblPct, lblFinRuta, lblAvisosFin;
 		private Button btnAtras, btnSiguiente, btnCancelar;
 
@@ -101,13 +101,13 @@ namespace DallaRo {
 
 			// Pages must be built after destino and juego are set, because their labels and text
 			// boxes read those values once, at construction.
-			p1 = PaginaInicio();
-			p2 = PaginaDestino();
-			p2des = PaginaDesinstalar();
-			p3 = PaginaProgreso();
-			p4 = PaginaFin();
+			paginaInicio = PaginaInicio();
+			paginaDestino = PaginaDestino();
+			paginaDesinstalar = PaginaDesinstalar();
+			paginaProgreso = PaginaProgreso();
+			paginaFin = PaginaFin();
 
-			Controls.Add(p1); Controls.Add(p2); Controls.Add(p2des); Controls.Add(p3); Controls.Add(p4);
+			Controls.Add(paginaInicio); Controls.Add(paginaDestino); Controls.Add(paginaDesinstalar); Controls.Add(paginaProgreso); Controls.Add(paginaFin);
 
 			// Buttons sit below the 468-pixel page area, in the strip under the separator line
 			// that OnPaint draws.
@@ -305,9 +305,9 @@ namespace DallaRo {
 
 			// Revisar fills this bar with free space as a percentage of what the game needs,
 			// capped at 100.
-			barra2 = new Barra();
-			barra2.SetBounds(40, 240, 580, 10);
-			p.Controls.Add(barra2);
+			barraEspacio = new Barra();
+			barraEspacio.SetBounds(40, 240, 580, 10);
+			p.Controls.Add(barraEspacio);
 
 			// Info (discos sin aviso)
 
@@ -434,9 +434,9 @@ namespace DallaRo {
 			lblPaso.ForeColor = Suave;
 			p.Controls.Add(lblPaso);
 
-			barra3 = new Barra();
-			barra3.SetBounds(40, 180, 580, 14);
-			p.Controls.Add(barra3);
+			barraProgreso = new Barra();
+			barraProgreso.SetBounds(40, 180, 580, 14);
+			p.Controls.Add(barraProgreso);
 
 			lblPct = Etiqueta("", 40, 204, 580, 20);
 			lblPct.ForeColor = Suave;
@@ -505,17 +505,17 @@ namespace DallaRo {
 		/// Shows page n and sets button visibility, text and enabled state to match. While
 		/// trabajando is set it ignores any move to a different page, so Terminado and Falla must
 		/// clear the flag first. Page 1 in install mode also reruns Revisar, which can disable the
-		/// button again. Example: in uninstall mode, n = 0 shows p2des, hides Back and labels the
-		/// main button Desinstalar.
+		/// button again. Example: in uninstall mode, n = 0 shows paginaDesinstalar, hides Back and
+		/// labels the main button Desinstalar.
 		/// </summary>
 		private void Ir(int n) {
 			if(trabajando && n != pagina) return;
 			pagina = n;
-			p1.Visible = n == 0 && !desinstalando;
-			p2.Visible = n == 1 && !desinstalando;
-			p2des.Visible = n == 0 && desinstalando;
-			p3.Visible = n == 2;
-			p4.Visible = n == 3;
+			paginaInicio.Visible = n == 0 && !desinstalando;
+			paginaDestino.Visible = n == 1 && !desinstalando;
+			paginaDesinstalar.Visible = n == 0 && desinstalando;
+			paginaProgreso.Visible = n == 2;
+			paginaFin.Visible = n == 3;
 
 			btnAtras.Visible = n == 1 && !desinstalando;
 			btnCancelar.Visible = n != 3;
@@ -656,7 +656,7 @@ namespace DallaRo {
 			lblNecesario.Text = "Espacio necesario para el juego: " + Inst.Gb(necesario) + "  (ocupa 4,3 GB y se descarga después)";
 			// Integer percentage of free space over needed space, capped at 100; zero or negative
 			// free space leaves the bar empty.
-			barra2.Valor = libre > 0 ? (int)Math.Min(100L, libre * 100 / necesario) : 0;
+			barraEspacio.Valor = libre > 0 ? (int)Math.Min(100L, libre * 100 / necesario) : 0;
 
 			bool discoOk = Inst.DiscoLocal(juego);
 			bool ok = discoOk && (libre < 0 || libre >= necesario);
@@ -756,7 +756,7 @@ namespace DallaRo {
 			// process alive once the window closes.
 			trabajando = true;
 			btnAtras.Enabled = false; btnCancelar.Enabled = false; btnSiguiente.Enabled = false;
-			barra3.Valor = 0; lblPct.Text = "";
+			barraProgreso.Valor = 0; lblPct.Text = "";
 			string ruta = destino;
 			string rutaJuego = juego;
 			bool forzar = chkForzar.Checked;
@@ -782,7 +782,7 @@ namespace DallaRo {
 			Ir(2);
 			trabajando = true;
 			btnAtras.Enabled = false; btnCancelar.Enabled = false; btnSiguiente.Enabled = false;
-			barra3.Valor = 0;
+			barraProgreso.Valor = 0;
 			string ruta = destino;
 			bool conJuego = chkDesJuego.Checked;
 			bool conDatos = chkDesDatos.Checked;
@@ -804,7 +804,7 @@ namespace DallaRo {
 		private void Progreso(int pct, string texto) {
 			try {
 				Invoke((Action)delegate() {
-					barra3.Valor = pct;
+					barraProgreso.Valor = pct;
 					lblPaso.Text = texto;
 					lblPct.Text = pct + " %";
 				});
