@@ -763,7 +763,7 @@ namespace DallaRo {
 			Inst.Anotar("--- instalacion: " + ruta + " | juego: " + rutaJuego + (forzar ? " (forzada)" : ""));
 			new Thread(delegate() {
 				try {
-					Inst.Instalar(ruta, rutaJuego, new Action<int, string>(delegate(int pct, string t) { Progreso(pct, t); }), forzar);
+					Inst.Instalar(ruta, rutaJuego, Progreso, forzar);
 					// Invoke fails once the window is gone, and that failure is swallowed.
 					try { Invoke((Action)Terminado); } catch (Exception) {}
 				} catch (Exception e) {
@@ -788,7 +788,7 @@ namespace DallaRo {
 			bool conDatos = chkDesDatos.Checked;
 			new Thread(delegate() {
 				try {
-					Inst.Desinstalar(ruta, conJuego, conDatos, new Action<int, string>(delegate(int pct, string t) { Progreso(pct, t); }));
+					Inst.Desinstalar(ruta, conJuego, conDatos, Progreso);
 					try { Invoke((Action)Terminado); } catch (Exception) {}
 				} catch (Exception e) {
 					Inst.Anotar("error: " + e.ToString());
